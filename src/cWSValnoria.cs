@@ -15,7 +15,7 @@ namespace Bellario
         private static string hosts = "ws.fas-server.example";
         private static string port = ":9443";
 
-        private static string urlkenn = http + hosts + port;
+        private static string urlkenn = Environment.GetEnvironmentVariable("FAS_SERVER_URL") ?? http + hosts + port;
         private static string wsLogin = urlkenn + "/fas/Customer2023/APPLogin";
         private static string wsAppSettings = urlkenn + "/fas/SystemSetup/APPSettings2022";
         private static string wsCAC = urlkenn + "/fas/CAC/CAC_PHONE";

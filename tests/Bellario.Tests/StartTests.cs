@@ -1,0 +1,27 @@
+namespace Bellario.Tests
+{
+    public class StartTests : PhoneTest
+    {
+        [Fact]
+        public void StoredSpanishBuildsTheMenuInSpanish()
+        {
+            Start("Android", ("curlang", "esp"));
+
+            Assert.Equal("Inicio", Find<Xamarin.Forms.ShellContent>(Phone.Device.Shell, "homepage").Title);
+            Assert.Equal("Mis actividades", Find<Xamarin.Forms.ShellContent>(Phone.Device.Shell, "anulaciones").Title);
+            Assert.Contains("Inicio", Phone.Device.Menu());
+        }
+
+        [Fact]
+        public void HomeShowsTheMenuItemsTheServerSwitchesOn()
+        {
+            Start();
+
+            var menu = Phone.Device.Menu();
+            Assert.Contains("Reservar activitats", menu);
+            Assert.Contains("El meu carnet", menu);
+            Assert.DoesNotContain("Certificat COVID", menu);
+            Assert.Empty(Phone.Device.Popups);
+        }
+    }
+}
