@@ -1,6 +1,7 @@
 // Each test starts the club server afresh on a loopback port, points the app at it and starts the app on the phone
 // stand-in as a phone would, with empty stored settings.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -59,6 +60,70 @@ namespace Bellario.Tests
         {
             Phone.Device.Run(() => ((IButtonController)button).SendClicked());
             Phone.Device.Settle();
+        }
+
+        protected static void Type(InputView input, string text) => Phone.Device.Run(() => input.Text = text);
+
+        /// <summary>Moves the focus into an element and out of it again, as leaving a field does.</summary>
+        protected static void Leave(VisualElement element)
+        {
+            Phone.Device.Run(() =>
+            {
+                ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, true);
+                ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, false);
+            });
+            Phone.Device.Settle();
+        }
+
+        /// <summary>Taps a view that reacts through a tap gesture.</summary>
+        protected static void TapView(View view)
+        {
+            Phone.Device.Run(() => { foreach (var tap in view.GestureRecognizers.OfType<TapGestureRecognizer>().ToList()) tap.SendTapped(view); });
+            Phone.Device.Settle();
+        }
+
+        protected static void Tick(CheckBox box, bool ticked = true)
+        {
+            Phone.Device.Run(() => box.IsChecked = ticked);
+            Phone.Device.Settle();
+        }
+
+        protected static void Pick(Picker picker, int index)
+        {
+            Phone.Device.Run(() => picker.SelectedIndex = index);
+            Phone.Device.Settle();
+        }
+
+        /// <summary>Closes the popup on top with its own button.</summary>
+        protected static void ClosePopup() => Tap(Find<Button>(Phone.Device.Popups.Last(), "btnClose"));
+
+        /// <summary>Signs in on the login popup that a member page pushed, and closes the server's answer.</summary>
+        protected static void Login(string user, string password, bool remember = false)
+        {
+            var login = Phone.Device.Popups.OfType<Bellario.views.LoginPage>().Single();
+            Type(Find<Entry>(login, "txtphone"), user);
+            Type(Find<Entry>(login, "txtactivationcode"), password);
+            Tick(Find<CheckBox>(login, "chkSaveLogin"), remember);
+            Tap(Find<Button>(login, "btnValidar"));
+            if (Phone.Device.Popups.LastOrDefault() is Bellario.Messages.OkPage)
+                ClosePopup();
+        }
+
+        /// <summary>Opens a member page from the menu and signs in on the popup it shows.</summary>
+        protected static Page OpenAsMember(string name, string user = "anna", string password = "anna1234")
+        {
+            var page = Phone.Device.Open(name);
+            Phone.Device.Settle();
+            Login(user, password);
+            return page;
+        }
+
+        /// <summary>The cells of a data grid's rows under its header, one array a row.</summary>
+        protected static List<View[]> Rows(Grid grid)
+        {
+            return Phone.Device.Run(() => grid.Children.Where(v => Grid.GetRow(v) > 0)
+                .GroupBy(Grid.GetRow).OrderBy(g => g.Key)
+                .Select(g => g.OrderBy(Grid.GetColumn).ToArray()).ToList());
         }
 
         protected static string Screen(Element page) => Phone.Device.Describe(page);
