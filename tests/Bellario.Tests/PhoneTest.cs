@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json.Nodes;
 using Bellario.Clases;
 using Microsoft.AspNetCore.Builder;
 using Rg.Plugins.Popup.Services;
@@ -19,7 +20,7 @@ namespace Bellario.Tests
     public abstract class PhoneTest : IDisposable
     {
         static readonly string url;
-        readonly WebApplication server;
+        WebApplication server;
 
         static PhoneTest()
         {
@@ -40,6 +41,18 @@ namespace Bellario.Tests
             Xamarin.Essentials.Preferences.Clear();
             Xamarin.Essentials.Browser.Opened.Clear();
             Xamarin.Essentials.Launcher.Launched.Clear();
+        }
+
+        /// <summary>Restarts the club server on a changed copy of its seed data (call it before Start).</summary>
+        protected void UseData(Action<JsonObject> change)
+        {
+            var data = JsonNode.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "data.json"))).AsObject();
+            change(data);
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, data.ToJsonString());
+            server.StopAsync().Wait();
+            server = FasServer.FasServer.Create(url, file);
+            server.StartAsync().Wait();
         }
 
         /// <summary>Starts the app with these stored settings, as a phone would, and waits for Home to settle.</summary>
