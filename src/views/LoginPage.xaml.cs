@@ -228,7 +228,7 @@ namespace Bellario.views
             }
             catch { }
             // Reapplies the current language when the page is closed.
-            Config.SetLanguage(Config.language,true);
+            Config.SetLanguage(Config.getcurrentlanguage(),true);
 
         }
 
