@@ -17,6 +17,9 @@ public static class FasServer {
         Create(url).Run();
     }
 
+    // The state of the server created last, where tests read what the app's calls left.
+    public static State Last { get; private set; }
+
     // Each app gets a fresh state loaded from dataFile (default: data.json beside this assembly).
     public static WebApplication Create(string url, string dataFile = null) {
         var b = WebApplication.CreateBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
@@ -24,7 +27,7 @@ public static class FasServer {
         b.WebHost.ConfigureKestrel(k => k.Limits.MaxRequestBodySize = 200_000_000);
         b.Logging.SetMinimumLevel(LogLevel.Warning);
         var app = b.Build();
-        var st = new State(dataFile ?? Path.Combine(Path.GetDirectoryName(typeof(FasServer).Assembly.Location), "data.json"));
+        var st = Last = new State(dataFile ?? Path.Combine(Path.GetDirectoryName(typeof(FasServer).Assembly.Location), "data.json"));
 
         // Every answer: HTTP 200 with a JSON object. The group token is checked everywhere (pGROUP_TOKEN or the group-token
         // header); pTOKEN is ignored; ws = the call must send a ws-token header that AskForGrant handed out.
