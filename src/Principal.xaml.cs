@@ -43,6 +43,9 @@ namespace Bellario
             qrcheckin.Title = Clases.Config.GetLang("checkinactivitats");
             docsuser.Title = Clases.Config.GetLang("docsuser");
             qrgen.Title = Clases.Config.GetLang("genqr");
+            clubsvalrinex.Title = Clases.Config.GetLang("clubs");
+            zentevik.Title = Clases.Config.GetLang("zentevik");
+            espais.Title = Clases.Config.GetLang("espacios");
 
             // Shell content is created lazily from ContentTemplate, so swapping the template here,
             // before any tab is shown, makes iOS build the iOS-specific reservation and
