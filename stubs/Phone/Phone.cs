@@ -42,9 +42,12 @@ namespace Phone
                 DependencyService.RegisterSingleton<INfcForms>(Nfc);
                 // The push service's token for this phone, which the platform keeps in secure storage.
                 Xamarin.Essentials.SecureStorage.SetAsync("deviceID", "push-" + Guid.NewGuid().ToString("N"));
+                // The phone's documents folder, where the app writes the documents it opens.
+                System.IO.Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify));
                 shown = null;
                 App = new App();
-                App.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) ShowFirstPage(); };
+                // A new main page is shown once the code that set it has returned, as a phone's renderer does.
+                App.PropertyChanged += (s, e) => { if (e.PropertyName == nameof(Application.MainPage)) Main.Post(_ => ShowFirstPage(), null); };
                 App.SendStart();
                 ShowFirstPage();
                 return App;
