@@ -117,7 +117,7 @@ namespace Bellario.views
                                     Concept = acti[i].Split(Convert.ToChar("&"))[2],
                                     BillCode = acti[i].Split(Convert.ToChar("&"))[3],
                                     StatusLiteral = acti[i].Split(Convert.ToChar("&"))[4],
-                                    BillDate = Convert.ToDateTime(acti[i].Split(Convert.ToChar("&"))[5]).ToString(Config.DateFormat),
+                                    BillDate = DateTime.ParseExact(acti[i].Split(Convert.ToChar("&"))[5], Config.DateFormat, null).ToString(Config.DateFormat),
                                     Visible = true,
                                     Checked = false,
                                     BackColor = Color.FromHex("#017AA2")
