@@ -46,7 +46,7 @@ public static class FasServer {
         Map("SystemSetup/AskForGrant", false, q => State.R("0", "Granted", ("WS-TOKEN", st.Grant())));
         Map("Customer2023/APPLogin", true, q => st.Login(q["pUSER_ID"], q["pPASSWORD"], q["pPHONE_MAC"]));
         Map("SystemSetup/APPSettings2022", false, q => st.Settings(q["pBUILD"], q.Base));
-        Map("CAC/CAC_PHONE", false, q => st.Cac(q["pPHONE_MAC"], q["pQR_CODE_VALUE"]));
+        Map("CAC/CAC_PHONE", false, q => st.Cac(q["pPHONE_MAC"], q["pQR_CODE_VALUE"], q["pLATTITUDE"], q["pLONGITUDE"]));
         Map("Activities2023/CheckIn", false, q => st.CheckIn(q["pPERSON_ID"], q["pQR_CODE"]));
         Map("SystemSetup/APPgrants", false, q => st.Grants(q["pPERSON_ID"], q["pWIFI_MAC"],   // consents, push token, OS
             new[] { "pCONSENT_NEWS", "pCONSENT_CLASS_INFO", "pCONSENT_COMMERCIAL_INFO", "pCONSENT_ALERT", "pRESERVATION_SLIDER", "pCUSTOMER_PUSH_TOKEN", "pOPERATING_SYSTEM" }

@@ -10,7 +10,7 @@ using System.Text.RegularExpressions;
 
 namespace FasServer;
 
-public class Club { public string CLUB_CODE, NAME, WEB_PAGE, E_MAIL, PHONE, GEOLOCALISATION, ADDRESS, CITY, ZIP_CODE, GEOLOCALISATION_APP, WARNING_MESSAGE; }
+public class Club { public string CLUB_CODE, NAME, WEB_PAGE, E_MAIL, PHONE, GEOLOCALISATION, ADDRESS, CITY, ZIP_CODE, GEOLOCALISATION_APP, WARNING_MESSAGE; public bool WAITING_QUEUE; }
 // A weekly session: it runs on each date whose ISO weekday (1 = Monday .. 7 = Sunday) is in DAYS; its YEAR is the date's year.
 public class Session { public string CLUB_CODE, REF, NAME, START, DURATION, ROOM, GROUP; public int[] DAYS = []; public int CAPACITY; }
 public class Door { public string CODE, CLUB_CODE, NAME; }
@@ -124,16 +124,18 @@ public class State {
 
     // Door access: the person is the one whose login last sent this pPHONE_MAC; the code must be a door CODE of data.json
     // (an NFC text record's status byte and language prefix are stripped first).
-    public Reply Cac(string mac, string code) => L(() => {
+    // The phone's position (pLATTITUDE/pLONGITUDE, "0" when it sends none) is logged and named in the answer.
+    public Reply Cac(string mac, string code, string lat, string lon) => L(() => {
         var m = M(macs.GetValueOrDefault((mac ?? "").Trim()));
         if (m == null) return R("9050", "This phone is not registered: log in to the app first");
         code ??= "";
         if (code.Length > 0 && code[0] < ' ') code = code.Length > 1 + (code[0] & 0x3F) ? code[(1 + (code[0] & 0x3F))..] : "";
         var door = D.DOORS.FirstOrDefault(x => x.CODE == code.Trim());
         if (door == null) return R("9040", "Invalid access code");
-        AccessLog.Add($"{Now()} {m.PERSON_ID} {door.CODE}");
+        var at = (lat ?? "").Trim() is "" or "0" && (lon ?? "").Trim() is "" or "0" ? "" : $" (at {lat.Trim()} {lon.Trim()})";
+        AccessLog.Add($"{Now()} {m.PERSON_ID} {door.CODE}{at}");
         bool bd = Birthday(m);
-        return R("0", $"Access granted: {door.NAME}, {C(door.CLUB_CODE)?.NAME}" + (bd ? ". Happy birthday!" : ""), ("BIRTHDAY", bd));
+        return R("0", $"Access granted: {door.NAME}, {C(door.CLUB_CODE)?.NAME}{at}" + (bd ? ". Happy birthday!" : ""), ("BIRTHDAY", bd));
     });
 
     // Session QR code: "CLUB@YEAR@REF" (today's occurrence) or "CLUB@YEAR@REF@yyyy-MM-dd"; accepted only from a member booked on it.
@@ -173,7 +175,7 @@ public class State {
                 ["ACTIVITY_START_TIME"] = s.START, ["ACTIVITY_DURATION"] = s.DURATION, ["ACTIVITY_REFERENCE"] = s.REF,
                 ["YEAR"] = day.Year.ToString(Inv), ["FACILITY_GROUP"] = s.GROUP ?? ""
             }).ToList();
-        return R("0", "", ("DAY_OF_WEEK", day.DayOfWeek.ToString()), ("WARNING_MESSAGE", c.WARNING_MESSAGE), ("WAITING_QUEUE", false), ("activities", list));
+        return R("0", "", ("DAY_OF_WEEK", day.DayOfWeek.ToString()), ("WARNING_MESSAGE", c.WARNING_MESSAGE), ("WAITING_QUEUE", c.WAITING_QUEUE), ("activities", list));
     });
 
     // Books each listed session that is offered that day, has a free place and is not booked yet; one code and message for the batch.
