@@ -28,6 +28,7 @@ namespace Bellario.views
             InitializeComponent();
             AccesNFCPage.Title = Config.GetTitleApp(Config.GetLang("accesonfc"));
             lblInfo.Text = Config.GetLang("clickbutton");
+            DependencyService.Get<INfcForms>().NewTag += Device_NewTag;
         }
        
         protected override void OnAppearing()

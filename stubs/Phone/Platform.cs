@@ -160,7 +160,7 @@ namespace Phone
         public void closeApplication() => Application.Current.Quit();
     }
 
-    /// <summary>The phone's NFC reader: Touch holds a tag with one NDEF text record to it.</summary>
+    /// <summary>The phone's NFC reader: Touch holds a tag with one NDEF text record to it; the tag comes on the main thread.</summary>
     public class NfcReader : INfcForms
     {
         public event EventHandler<NfcFormsTag> NewTag;
@@ -169,7 +169,7 @@ namespace Phone
         {
             var tag = new NfcFormsTag { IsNdefSupported = true };
             tag.NdefMessage.Add(new NdefRecord { Payload = Encoding.ASCII.GetBytes(payload) });
-            NewTag?.Invoke(this, tag);
+            Device.Run(() => NewTag?.Invoke(this, tag));
         }
     }
 }
