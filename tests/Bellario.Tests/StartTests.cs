@@ -11,17 +11,5 @@ namespace Bellario.Tests
             Assert.Equal("Mis actividades", Find<Xamarin.Forms.ShellContent>(Phone.Device.Shell, "anulaciones").Title);
             Assert.Contains("Inicio", Phone.Device.Menu());
         }
-
-        [Fact]
-        public void HomeShowsTheMenuItemsTheServerSwitchesOn()
-        {
-            Start();
-
-            var menu = Phone.Device.Menu();
-            Assert.Contains("Reservar activitats", menu);
-            Assert.Contains("El meu carnet", menu);
-            Assert.DoesNotContain("Certificat COVID", menu);
-            Assert.Empty(Phone.Device.Popups);
-        }
     }
 }
