@@ -23,7 +23,7 @@ public class Member {
     public List<Bill> BILLS = new();
     public List<Doc> DOCUMENTS = new();
     public Dictionary<string, string> CONSENTS = new();       // APPgrants
-    public List<string> MESSAGES = new(), ACCESS_CODES = new(); // QSF; CAC_AskForQR codes, newest last
+    public List<string> MESSAGES = new();                     // QSF
 }
 public class Data {
     public List<string> GROUP_TOKENS = new(), BANNER = new();
@@ -43,7 +43,6 @@ public class State {
     readonly Dictionary<string, DateTime> tokens = new();          // granted ws-tokens -> expiry (single use)
     readonly Dictionary<string, string> macs = new();              // pPHONE_MAC -> person id, set at each login
     public readonly Dictionary<string, Dictionary<string, string>> DeviceConsents = new();   // APPgrants per pWIFI_MAC
-    public readonly List<string> Outbox = new(), AccessLog = new();                        // credentials "sent"; doors opened
     int nextDoc;
 
     public State(string file) {
@@ -124,7 +123,7 @@ public class State {
 
     // Door access: the person is the one whose login last sent this pPHONE_MAC; the code must be a door CODE of data.json
     // (an NFC text record's status byte and language prefix are stripped first).
-    // The phone's position (pLATTITUDE/pLONGITUDE, "0" when it sends none) is logged and named in the answer.
+    // The phone's position (pLATTITUDE/pLONGITUDE, "0" when it sends none) is named in the answer.
     public Reply Cac(string mac, string code, string lat, string lon) => L(() => {
         var m = M(macs.GetValueOrDefault((mac ?? "").Trim()));
         if (m == null) return R("9050", "This phone is not registered: log in to the app first");
@@ -133,7 +132,6 @@ public class State {
         var door = D.DOORS.FirstOrDefault(x => x.CODE == code.Trim());
         if (door == null) return R("9040", "Invalid access code");
         var at = (lat ?? "").Trim() is "" or "0" && (lon ?? "").Trim() is "" or "0" ? "" : $" (at {lat.Trim()} {lon.Trim()})";
-        AccessLog.Add($"{Now()} {m.PERSON_ID} {door.CODE}{at}");
         bool bd = Birthday(m);
         return R("0", $"Access granted: {door.NAME}, {C(door.CLUB_CODE)?.NAME}{at}" + (bd ? ". Happy birthday!" : ""), ("BIRTHDAY", bd));
     });
@@ -248,7 +246,6 @@ public class State {
             && Same(docType?.Trim() switch { "I" => x.CUSTOMER_ID, "P" => x.PASSPORT, _ => x.NIF }, doc)
             && Day(birth, out var b) && Day(x.BIRTH_DATE, out var xb) && b == xb);
         if (m == null) return R("9090", "No member matches these data");
-        Outbox.Add($"{Now()} to {m.E_MAIL}: user {m.USER_ID} password {m.PASSWORD}");
         return R("0", $"Your user and password have been sent to {m.E_MAIL}");
     });
 
@@ -291,7 +288,6 @@ public class State {
     // Dynamic access code "PRO#DQR#<person id>#<8 random characters>", new at each call, sent as a PNG QR image (base64).
     public Reply AccessQr(string pid) => Mem(pid, m => {
         var code = $"PRO#DQR#{m.PERSON_ID}#" + new string(RandomNumberGenerator.GetItems<char>("ABCDEFGHJKLMNPQRSTUVWXYZ23456789", 8));
-        m.ACCESS_CODES.Add(code);
         return R("0", $"{m.FULL_NAME} - {Now()}", ("QR_CODE", Img.QrPng(code)));
     });
 
