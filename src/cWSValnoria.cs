@@ -72,7 +72,7 @@ namespace Bellario
                     {
                         var client = new RestClient(wsUrl);
                         client.Timeout = -1;
-                        var request = new RestRequest(Method.GET);
+                        var request = new RestRequest(Method.POST);
                         request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
                         request.AddHeader("ws-token", newToken);
                         request.AddHeader("group-token",Config.pgroupcodetoken);
@@ -603,6 +603,8 @@ namespace Bellario
                         resactivities = JArray.Parse(activities_list.ToString());
                     }
 
+                    if (messagecode == "0")
+                    {
                         string str = "";
                         if (resactivities != null)
                         {
@@ -628,6 +630,12 @@ namespace Bellario
                         wsReturnedMessageType = 99;
                         wsReturnedMessage = message;
                         blnOk = true;
+                    }
+                    else
+                    {
+                        wsReturnedMessageType = 1;
+                        wsReturnedMessage = "(" + messagecode + ") " + message;
+                    }
                 }
                 catch (Exception err)
                 {
@@ -1574,7 +1582,6 @@ namespace Bellario
                         {
                             string document = (string)jsonT.GetValue("DOCUMENT_CONTENTS");
 
-                            blnOk = true;
                             if (document != "")
                             {
                                 var filename = Path.GetFileName(url);
@@ -1590,6 +1597,7 @@ namespace Bellario
                                     File = new Xamarin.Essentials.ReadOnlyFile(fpath)
                                 });
                             }
+                            blnOk = true;
 
                             wsReturnedMessageType = 0;
                             wsReturnedMessage = message;

@@ -22,8 +22,8 @@ namespace Bellario.Clases
 
         /// <summary>
         /// Every assignment first resets all fields to the default CDF branding and then overrides
-        /// them for efi, pro or ajt. The match ignores case. An unknown code keeps CDF, and the
-        /// getter still returns mIdClient, since the setter never stores the value it was given.
+        /// them for efi, pro or ajt. The match ignores case. An unknown code keeps CDF; the getter
+        /// returns the code as it was given.
         /// </summary>
         public static string IdClient
         {
@@ -33,6 +33,7 @@ namespace Bellario.Clases
             }
             set
             {
+                mIdClient = value;
                 mnomapp = "Municipal Sports Centre";
 
                 mpgroupcodeapp = "CDF";
@@ -52,7 +53,7 @@ namespace Bellario.Clases
 
                 murlclient = "https://www.sportscentre.example/ca/";
 
-                // A null value throws here, after the default branding has already been written.
+                // A null value throws here, after the code and the default branding have already been written.
                 switch (value.ToLower())
                 {
 

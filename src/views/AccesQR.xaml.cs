@@ -94,11 +94,11 @@ namespace Bellario.views
 			if (status == PermissionStatus.Granted)
 			{
 				if (Xamarin.Forms.Device.RuntimePlatform == "Android") {
-					var scan = new ZXing.Net.Mobile.Forms.ZXingScannerPage();
 					var options = new ZXing.Mobile.MobileBarcodeScanningOptions();
 					options.PossibleFormats = new System.Collections.Generic.List<ZXing.BarcodeFormat>() {
 						ZXing.BarcodeFormat.QR_CODE
 					};
+					var scan = new ZXing.Net.Mobile.Forms.ZXingScannerPage(options);
 
 
 					scan.Title = "reading QR....";
@@ -112,6 +112,7 @@ namespace Bellario.views
 						// Stop analysis until we navigate away so we don't keep reading barcodes
 						Device.BeginInvokeOnMainThread(async () =>
 						{
+							if (!scan.IsScanning) return;
 							scan.IsScanning = false;
 							await Navigation.PopAsync();
 							string qrresult = result.Text;

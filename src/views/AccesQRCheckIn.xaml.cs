@@ -108,7 +108,6 @@ namespace Bellario.views
             {
                 if (Device.RuntimePlatform == Device.Android)
                 {
-                    ZXingScannerPage scan = new ZXingScannerPage();
                     var options = new MobileBarcodeScanningOptions
                     {
                         PossibleFormats = new List<BarcodeFormat>()
@@ -117,6 +116,7 @@ namespace Bellario.views
                             BarcodeFormat.QR_CODE
                         },
                     };
+                    ZXingScannerPage scan = new ZXingScannerPage(options);
                     scan.Title = "reading QR....";
                     await Navigation.PushAsync(scan);
                     // The handler is attached after the push is awaited, and scanning is stopped
@@ -127,6 +127,7 @@ namespace Bellario.views
                         // page and showing popups must run on the main thread.
                         Device.BeginInvokeOnMainThread(async () =>
                         {
+                            if (!scan.IsScanning) return;
                             scan.IsScanning = false;
                             await Navigation.PopAsync();
                             var qrresult = result.Text;

@@ -112,7 +112,7 @@ namespace Bellario.views
                             // '&'-separated fields: 0 description, 1 date, 2 centre, 4 time slot,
                             // 5 code; field 3 is not read here. A record with fewer than six
                             // fields or an unparsable date throws and the catch below leaves the
-                            // grid empty.
+                            // grid empty and shows the error.
                             string[] acti = activities.Split('#');
                             
                             grdreservas.ItemsSource = null;
@@ -141,8 +141,9 @@ namespace Bellario.views
                             grdreservas.ItemsSource = DataRows;
                             grdreservas.ResolveLayoutChanges();
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            ShowError(ex.Message.ToString());
                         }
 
                     }

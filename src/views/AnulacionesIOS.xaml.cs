@@ -92,8 +92,8 @@ namespace Bellario.views
                         {
                             // Each record is separated by '#'; within a record fields are
                             // '&'-separated, with index 0 description, 1 date, 2 club, 4 time slot
-                            // and 5 code. Index 3 is not read. Any malformed record throws and the
-                            // empty catch leaves the grid blank.
+                            // and 5 code. Index 3 is not read. Any malformed record throws, leaves
+                            // the grid blank and shows the error.
                             string[] acti = activities.Split('#');
                             grdreservas.ItemsSource = null;
                             DataRows = new ObservableCollection<object>();
@@ -118,8 +118,9 @@ namespace Bellario.views
                             grdreservas.ItemsSource = DataRows;
                             grdreservas.ResolveLayoutChanges();
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            ShowError(ex.Message.ToString());
                         }
                 }
                 else

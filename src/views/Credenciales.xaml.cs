@@ -284,10 +284,10 @@ namespace Bellario.views
                 await Task.Delay(1000);
                 if(cWSValnoria.CustomerCredentialsChange(curuser, curpass, newUserID, newPassword))
                 {
-                    // On success the stored credentials are replaced by the new values, even when
-                    // a new value is empty, and every field is cleared.
-                    Clases.Config.USERAPP = newUserID;
-                    Clases.Config.USERAPPKEY = newPassword;
+                    // On success the stored credentials are replaced by the new values that were
+                    // given (an empty one means no change), and every field is cleared.
+                    if (newUserID != "") Clases.Config.USERAPP = newUserID;
+                    if (newPassword != "") Clases.Config.USERAPPKEY = newPassword;
                     txtcuruser.Text = "";
                     txtcuruserpas.Text = "";
                     txtnewuser.Text = "";

@@ -77,9 +77,10 @@ namespace Bellario.views
         {
             lblperson.Text = Config.UserName;
             lblactiveclub.Text = Config.UserActiveClub;
-            // Every section starts hidden and the route target is reset, so a club without a map,
-            // or a missing match, never shows data left over from an earlier load.
-            grdPerson.IsVisible = false;
+            // The member's name and club show; every other section starts hidden and the route
+            // target is reset, so a club without a map, or a missing match, never shows data left
+            // over from an earlier load.
+            grdPerson.IsVisible = true;
 
             grdinfo.IsVisible = false;
             webView.IsVisible = false;

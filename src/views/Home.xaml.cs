@@ -25,6 +25,7 @@ namespace Bellario.views
         OkPage pageOK = null;
         ErrorPage pageError = null;
         bool bUpdateVersion = false;
+        int bannerTimer = 0;
         public Home()
         {
             InitializeComponent();
@@ -144,9 +145,11 @@ namespace Bellario.views
                     {
                         banner.ItemsSource = images;
                         // The callback returns true, so the timer keeps advancing the banner every
-                        // 5 seconds.
+                        // 5 seconds, until a later appearance starts the next one.
+                        int timer = ++bannerTimer;
                         Device.StartTimer(TimeSpan.FromSeconds(5), () =>
                         {
+                            if (timer != bannerTimer) return false;
                             try
                             {
                                 // Wraps past the last image; with 3 images the positions run 0, 1,
@@ -263,7 +266,7 @@ namespace Bellario.views
                 if (pageError != null)
                 {
                     PopupNavigation.Instance.RemovePageAsync(pageError, true);
-  
+                    pageError = null;
                     ControlVersion();
                 }
             }
@@ -273,6 +276,7 @@ namespace Bellario.views
                 if (pageOK != null)
                 {
                     PopupNavigation.Instance.RemovePageAsync(pageOK, true);
+                    pageOK = null;
                 }
             }
             catch { }

@@ -69,8 +69,7 @@ namespace Bellario.views
 
         protected override void OnAppearing()
         {
-            // Starts hidden on every appearance. Nothing shown here sets it visible again, so the
-            // name and club labels stay hidden.
+            // Starts hidden on every appearance; Cargar shows the name and club labels.
             this.grdPerson.IsVisible = false;
             if (Config.UserLogged)
             {
@@ -100,9 +99,10 @@ namespace Bellario.views
 
 
             
-            // Hides the form and save button until the service returns data. If the call fails or
-            // returns false, they stay hidden and nothing can be saved.
-            this.grdPerson.IsVisible = false;
+            // Shows the name and club, and hides the form and save button until the service
+            // returns data. If the call fails or returns false, they stay hidden and nothing can be
+            // saved.
+            this.grdPerson.IsVisible = true;
 
 
             this.grdinfo.IsVisible = false;

@@ -99,14 +99,14 @@ namespace Bellario.views
                             // The service returns receipts separated by '#', each with
                             // '&'-separated fields in the order status, amount, concept, bill
                             // code, status text, date. A short record throws an index error here,
-                            // and the empty catch below then drops the whole list, so the grid
-                            // stays cleared.
+                            // and the catch below then drops the whole list, so the grid stays
+                            // cleared, and shows the error.
                             string[] acti = recibosws.Split(Convert.ToChar("#"));
                             grdBilling.ItemsSource = null;
                             DataRows = new ObservableCollection<object>();
                             // lRecibos is created only in CargarFormulario, so this needs the page
-                            // to have loaded after a login; otherwise the exception is swallowed
-                            // by the catch.
+                            // to have loaded after a login; otherwise the catch shows the
+                            // exception.
                             lRecibos.Clear();
                             for (int i = 0; i < acti.Length; i++)
                             {
@@ -136,8 +136,9 @@ namespace Bellario.views
                             grdBilling.ResolveLayoutChanges();
 
                         }
-                        catch
+                        catch (Exception ex)
                         {
+                            ShowError(ex.Message.ToString());
                         }
                     }
                 }

@@ -379,6 +379,8 @@ namespace Bellario.views
                     grdHorarios.RowDefinitions.RemoveAt(intN - 1);
                     intN -= 1;
                 }
+                // The rows without a child (the gap and the spacing around the button) go too.
+                grdHorarios.RowDefinitions.Clear();
             }
             this.gruporeservas.ResolveLayoutChanges();
 

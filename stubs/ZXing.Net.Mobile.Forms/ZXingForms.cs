@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using Xamarin.Forms;
 using ZXing.Common;
+using ZXing.Mobile;
 
 namespace ZXing.Mobile
 {
@@ -50,12 +51,14 @@ namespace ZXing.Net.Mobile.Forms
 
     public class ZXingScannerPage : ContentPage
     {
+        readonly MobileBarcodeScanningOptions options;
         bool scanning;
 
         public event ScanResultDelegate OnScanResult;
 
-        public ZXingScannerPage()
+        public ZXingScannerPage(MobileBarcodeScanningOptions options = null)
         {
+            this.options = options;
             IsScanning = true;
         }
 
@@ -65,7 +68,11 @@ namespace ZXing.Net.Mobile.Forms
             set => Camera.Watch(Scanned, scanning = value);
         }
 
-        void Scanned(Result result) => OnScanResult?.Invoke(result);
+        void Scanned(Result result)
+        {
+            if (options?.PossibleFormats?.Contains(result.BarcodeFormat) != false)
+                OnScanResult?.Invoke(result);
+        }
     }
 
     public class ZXingScannerView : View

@@ -184,6 +184,19 @@ namespace Bellario.Tests
         }
 
         [Fact]
+        public void IosReservationsThatCannotBeReadShowTheError()
+        {
+            Booked(new[] { "1270" });
+            FasServer.FasServer.Last.D.SESSIONS.Single(s => s.CLUB_CODE == "01" && s.REF == "1270").NAME = "Body & Mind";
+            Start("iOS");
+            var page = OpenAsMember("anulaciones");
+            Tap(Find<Button>(page, "btnShow"));
+
+            Assert.IsType<ErrorPage>(Phone.Device.Popups.Single());
+            Assert.Empty(Rows(Find<DataGrid>(page, "grdreservas")));
+        }
+
+        [Fact]
         public void AndroidChecksInByQr()
         {
             Booked(new[] { "1234" });
@@ -191,7 +204,8 @@ namespace Bellario.Tests
             var page = OpenAsMember("qrcheckin");
             Tap(Find<Button>(page, "btnQR"));
             Assert.IsType<ZXingScannerPage>(Phone.Device.Run(() => Phone.Device.Shell.Navigation.NavigationStack.Last()));
-            Assert.True(Camera.Show("01@" + DateTime.Today.Year + "@1234"));
+            // The camera sees the code twice before the first result is handled: one check-in is sent.
+            Assert.True(Phone.Device.Run(() => Camera.Show("01@" + DateTime.Today.Year + "@1234") && Camera.Show("01@" + DateTime.Today.Year + "@1234")));
             Phone.Device.Settle();
             Assert.False(Camera.Show("01@" + DateTime.Today.Year + "@1234"));   // the scanner is gone
             Assert.IsNotType<ZXingScannerPage>(Phone.Device.Run(() => Phone.Device.Shell.Navigation.NavigationStack.Last()));

@@ -36,6 +36,13 @@ namespace Bellario.Tests
             Assert.Equal(new[] { "https://www.sportspark.example/nord", "mailto:nord@sportspark.example", "tel:930000002",
                 "https://maps.example/?q=Club+Nord+Sabadell" }, Browser.Opened);
             Assert.Empty(Phone.Device.Popups);
+
+            // A refused club list keeps the clubs stored.
+            var clubs = Clases.Config.Centres;
+            FasServer.FasServer.Last.D.GROUP_TOKENS.Clear();
+            Assert.False(Phone.Device.Run(() => cWSValnoria.ActiveClubsGet()));
+            Assert.Equal("(9001) Invalid group token", cWSValnoria.wsReturnedMessage);
+            Assert.Equal(clubs, Clases.Config.Centres);
         }
 
         [Fact]
@@ -57,7 +64,7 @@ namespace Bellario.Tests
             Start();
             var page = OpenAsMember("club");
 
-            Assert.Equal("== El teu club | PARK-APP\n", Screen(page));
+            Assert.Equal("== El teu club | PARK-APP\nAnna Puig Serra\n", Screen(page));   // the member shows, no club details
             Assert.Empty(Phone.Device.Popups);
         }
 

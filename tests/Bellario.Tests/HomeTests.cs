@@ -30,6 +30,14 @@ namespace Bellario.Tests
             Assert.Equal(new[] { "1", "2", "3" }, images.Select(i => i.Split('/').Last().Replace(".png", "")));
             Assert.All(images, i => Assert.StartsWith("https://127.0.0.1:", i));
 
+            // Back on Home, one timer moves the banner on by one image every 5 seconds.
+            Phone.Device.Open("legal");
+            Phone.Device.Open("homepage");
+            Phone.Device.Settle();
+            Phone.Device.Run(() => banner.Position = 0);
+            System.Threading.Thread.Sleep(5500);
+            Assert.Equal(1, Phone.Device.Run(() => banner.Position));
+
             TapView(Find<Image>(home, "logotip"));
             TapView(Phone.Device.Run(() => (View)banner.ItemTemplate.CreateContent()));
             Assert.Equal("https://www.sportspark.example/", Xamarin.Essentials.Browser.Opened[0]);

@@ -21,6 +21,8 @@ namespace Bellario.Tests
             Assert.Empty(Phone.Device.Popups);
             Assert.True(Config.UserLogged);
             Assert.Contains("100234", Screen(page));
+            Assert.Contains(Requests, r => r.StartsWith("/fas/Customer2023/APPLogin"));
+            Assert.DoesNotContain(Requests, r => r.Contains("anna1234"));   // the password goes in the body, not the address
         }
 
         static LoginPage LoginPopup() => Phone.Device.Popups.OfType<LoginPage>().Single();
@@ -136,8 +138,9 @@ namespace Bellario.Tests
         [Fact]
         public void ChangedPasswordIsWhatTheNextLoginUses()
         {
-            Start();
+            Start("Android", ("curlang", "eng"));
             var page = OpenAsMember("credenciales");
+            Assert.Contains("new identifier", Screen(page));
             Type(Find<Entry>(page, "txtcuruser"), "anna");
             Leave(Find<Entry>(page, "txtcuruser"));
             Assert.Equal("anna", Phone.Device.Run(() => Find<Entry>(page, "txtnewuserconfirm").Text));
@@ -148,6 +151,14 @@ namespace Bellario.Tests
             Tap(Find<Button>(page, "btnEnviar"));
             Assert.Contains("(0) Your credentials have been changed", TopPopup());
             ClosePopup();
+            // A new identifier alone keeps the stored password.
+            Type(Find<Entry>(page, "txtcuruser"), "anna");
+            Type(Find<Entry>(page, "txtcuruserpas"), "nova5678");
+            Type(Find<Entry>(page, "txtnewuser"), "anna2");
+            Type(Find<Entry>(page, "txtnewuserconfirm"), "anna2");
+            Tap(Find<Button>(page, "btnEnviar"));
+            Assert.Contains("(0) Your credentials have been changed", TopPopup());
+            ClosePopup();
 
             Start();
             Phone.Device.Open("carnet");
@@ -155,6 +166,7 @@ namespace Bellario.Tests
             Tap(Find<Button>(LoginPopup(), "btnValidar"));
             Assert.IsType<Bellario.Messages.OkPage>(Phone.Device.Popups.Single());
             Assert.True(Config.UserLogged);
+            Assert.Equal("anna2", Config.USERAPP);
         }
 
         [Fact]

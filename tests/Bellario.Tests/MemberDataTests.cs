@@ -92,6 +92,10 @@ namespace Bellario.Tests
             Assert.Equal(new[] { "05/10/2026 | Quota octubre | 45,00 € | Paid", "05/11/2026 | Quota novembre | 45,00 € | Paid",
                 "05/12/2026 | Quota desembre | 45,00 € | Pending" }, Bills(page, new DateTime(2026, 10, 1), new DateTime(2026, 12, 31)));
             Assert.Empty(Phone.Device.Popups);
+
+            FasServer.FasServer.Last.D.MEMBERS[0].BILLS.ForEach(b => b.CONCEPT = "Quota & spa");   // a list that cannot be read shows the error
+            Assert.Empty(Bills(page, new DateTime(2026, 10, 1), new DateTime(2026, 12, 31)));
+            Assert.IsType<Bellario.Messages.ErrorPage>(Phone.Device.Popups.Single());
         }
 
         [Fact]

@@ -22,6 +22,9 @@ namespace Bellario.Tests
         static readonly string url;
         WebApplication server;
 
+        /// <summary>The path and query of every request the club server got.</summary>
+        protected static readonly List<string> Requests = new List<string>();
+
         static PhoneTest()
         {
             var home = Directory.CreateTempSubdirectory("bellario-").FullName;
@@ -36,8 +39,8 @@ namespace Bellario.Tests
 
         protected PhoneTest()
         {
-            server = FasServer.FasServer.Create(url);
-            server.StartAsync().Wait();
+            lock (Requests) Requests.Clear();
+            server = Serve(null);
             Xamarin.Essentials.Preferences.Clear();
             Xamarin.Essentials.Browser.Opened.Clear();
             Xamarin.Essentials.Launcher.Launched.Clear();
@@ -51,8 +54,15 @@ namespace Bellario.Tests
             var file = Path.GetTempFileName();
             File.WriteAllText(file, data.ToJsonString());
             server.StopAsync().Wait();
-            server = FasServer.FasServer.Create(url, file);
-            server.StartAsync().Wait();
+            server = Serve(file);
+        }
+
+        static WebApplication Serve(string file)
+        {
+            var app = FasServer.FasServer.Create(url, file);
+            app.Use((context, next) => { lock (Requests) Requests.Add(context.Request.Path + context.Request.QueryString); return next(); });
+            app.StartAsync().Wait();
+            return app;
         }
 
         /// <summary>Starts the app with these stored settings, as a phone would, and waits for Home to settle.</summary>
