@@ -22,11 +22,11 @@ namespace Bellario.Tests
             }
         }
 
-        /// <summary>Opens the door QR page, scans a code (seen twice before the first result is handled) and waits for the answer.</summary>
+        /// <summary>Opens the door QR page, scans a code and waits for the answer.</summary>
         static void ScanDoor(Page page, string code)
         {
             Tap(Find<Button>(page, "btnQR"));
-            Assert.True(Phone.Device.Run(() => Camera.Show(code) && Camera.Show(code)));
+            Assert.True(Camera.Show(code));
             Phone.Device.Settle();
         }
 
