@@ -15,35 +15,35 @@ namespace Bellario
         private static string hosts = "ws.fas-server.example";
         private static string port = ":9443";
 
-        private static string urlkenn = Environment.GetEnvironmentVariable("FAS_SERVER_URL") ?? http + hosts + port;
-        private static string wsLogin = urlkenn + "/fas/Customer2023/APPLogin";
-        private static string wsAppSettings = urlkenn + "/fas/SystemSetup/APPSettings2022";
-        private static string wsCAC = urlkenn + "/fas/CAC/CAC_PHONE";
-        private static string wsAppGrant = urlkenn + "/fas/SystemSetup/APPgrants";
-        private static string wsActiveClubs = urlkenn + "/fas/Club/GetList";
-        private static string wsPersonInformationGet = urlkenn + "/fas/Customer/ContactData";
-        private static string wsGetZipCode = urlkenn + "/fas/SystemSetup/ZipCodeGet";
-        private static string wsPersonInformationUpdate = urlkenn + "/fas/Customer2023/DataUpdate";
-        private static string wsListReservas = urlkenn + "/fas/Activities/OfferGet";
-        private static string wsReservar = urlkenn + "/fas/Activities2023/Reservation";
-        private static string wsReserves = urlkenn + "/fas/Customer/ReservationsGet";
-        private static string wsAnular = urlkenn + "/fas/Activities2023/ReservationCancel";
-        private static string wsCreateQSF = urlkenn + "/fas/Customer/QSF";
-        private static string wsCustomerBillGet = urlkenn + "/fas/Customer/BillsGet";
-        private static string wsCustomerCredentials = urlkenn + "/fas/Customer/IntranetCredentialsSend";
-        private static string wsCustomerCredentialsChange = urlkenn + "/fas/Customer/CredentialsChange";
-        private static string wsDocumentUpload = urlkenn + "/fas/Document/Upload";
+        private static string urlserver = Environment.GetEnvironmentVariable("FAS_SERVER_URL") ?? http + hosts + port;
+        private static string wsLogin = urlserver + "/fas/Customer2023/APPLogin";
+        private static string wsAppSettings = urlserver + "/fas/SystemSetup/APPSettings2022";
+        private static string wsCAC = urlserver + "/fas/CAC/CAC_PHONE";
+        private static string wsAppGrant = urlserver + "/fas/SystemSetup/APPgrants";
+        private static string wsActiveClubs = urlserver + "/fas/Club/GetList";
+        private static string wsPersonInformationGet = urlserver + "/fas/Customer/ContactData";
+        private static string wsGetZipCode = urlserver + "/fas/SystemSetup/ZipCodeGet";
+        private static string wsPersonInformationUpdate = urlserver + "/fas/Customer2023/DataUpdate";
+        private static string wsListReservas = urlserver + "/fas/Activities/OfferGet";
+        private static string wsReservar = urlserver + "/fas/Activities2023/Reservation";
+        private static string wsReserves = urlserver + "/fas/Customer/ReservationsGet";
+        private static string wsAnular = urlserver + "/fas/Activities2023/ReservationCancel";
+        private static string wsCreateQSF = urlserver + "/fas/Customer/QSF";
+        private static string wsCustomerBillGet = urlserver + "/fas/Customer/BillsGet";
+        private static string wsCustomerCredentials = urlserver + "/fas/Customer/IntranetCredentialsSend";
+        private static string wsCustomerCredentialsChange = urlserver + "/fas/Customer/CredentialsChange";
+        private static string wsDocumentUpload = urlserver + "/fas/Document/Upload";
 
-        private static string wsGetFacilities = urlkenn + "/fas/Facilities/ListGet";
-        private static string wsReservesPistes = urlkenn + "/fas/Court/ReservationsGet";
-        private static string wsReservesMake = urlkenn + "/fas/Court/ReservationMake";
-        private static string wsCustomReservationsGet = urlkenn + "/fas/Court/CustomerReservationsGet";
-        private static string wsAnularEspais = urlkenn + "/fas/Court/ReservationAnnul";
-        private static string wsCHECKIN = urlkenn + "/fas/Activities2023/CheckIn";
-        private static string wsListDocuments = urlkenn + "/fas/Document/personDocumentListGet";
-        private static string wsGetDocument = urlkenn + "/fas/Document/getDocument";
-        private static string wsAskForGrant = urlkenn + "/fas/SystemSetup/AskForGrant";
-        private static string wsAskForQR = urlkenn + "/fas/AskForQR/CAC_AskForQR";
+        private static string wsGetFacilities = urlserver + "/fas/Facilities/ListGet";
+        private static string wsReservesPistes = urlserver + "/fas/Court/ReservationsGet";
+        private static string wsReservesMake = urlserver + "/fas/Court/ReservationMake";
+        private static string wsCustomReservationsGet = urlserver + "/fas/Court/CustomerReservationsGet";
+        private static string wsAnularEspais = urlserver + "/fas/Court/ReservationAnnul";
+        private static string wsCHECKIN = urlserver + "/fas/Activities2023/CheckIn";
+        private static string wsListDocuments = urlserver + "/fas/Document/personDocumentListGet";
+        private static string wsGetDocument = urlserver + "/fas/Document/getDocument";
+        private static string wsAskForGrant = urlserver + "/fas/SystemSetup/AskForGrant";
+        private static string wsAskForQR = urlserver + "/fas/AskForQR/CAC_AskForQR";
 
         public static int wsReturnedMessageType = 0;
         public static string wsReturnedMessage = "";
@@ -596,19 +596,19 @@ namespace Bellario
                     string messagecode = (string)jsonT.GetValue("MESSAGE_CODE");
                     string message = (string)jsonT.GetValue("MESSAGE");
 
-                    Object activities_list = jsonT.GetValue("CLUB_LIST");
-                    JArray resactivities = null;
-                    if (activities_list != null)
+                    Object clubs_list = jsonT.GetValue("CLUB_LIST");
+                    JArray resclubs = null;
+                    if (clubs_list != null)
                     {
-                        resactivities = JArray.Parse(activities_list.ToString());
+                        resclubs = JArray.Parse(clubs_list.ToString());
                     }
 
                     if (messagecode == "0")
                     {
                         string str = "";
-                        if (resactivities != null)
+                        if (resclubs != null)
                         {
-                            foreach (JObject results in resactivities.Children())
+                            foreach (JObject results in resclubs.Children())
                             {
                                 if (str != "") { str += "»"; }
                                 string clubcode = (string)results.GetValue("CLUB_CODE");
@@ -1227,30 +1227,30 @@ namespace Bellario
                     string messagecode = (string)jsonT.GetValue("MESSAGE_CODE");
                     string message = (string)jsonT.GetValue("MESSAGE");
 
-                    Object docs_list = jsonT.GetValue("CUSTOMER_INVOICE_LIST");
-                    JArray resdocs = null;
-                    if (docs_list != null)
+                    Object bills_list = jsonT.GetValue("CUSTOMER_INVOICE_LIST");
+                    JArray resbills = null;
+                    if (bills_list != null)
                     {
-                        resdocs = JArray.Parse(docs_list.ToString());
+                        resbills = JArray.Parse(bills_list.ToString());
                     }
 
                     if (messagecode == "0")
                     {
                         blnOk = true;
-                        if (resdocs != null)
+                        if (resbills != null)
                         {
-                            foreach (JObject results in resdocs.Children())
+                            foreach (JObject results in resbills.Children())
                             {
 
                                 string status = (string)results.GetValue("STATUS");
                                 string amount = (string)results.GetValue("AMOUNT_TOTAL");
-                                string property = (string)results.GetValue("CONCEPT");
+                                string concept = (string)results.GetValue("CONCEPT");
                                 string invoice_code = (string)results.GetValue("BILL_CODE");
                                 string status_lit = (string)results.GetValue("STATUS_LIT");
                                 string expiration_date = Convert.ToDateTime((string)results.GetValue("EXPIRATION_DATE")).ToString(Config.DateFormat);
                                 
                                 if (strrecibos != "") { strrecibos += "#"; }
-                                strrecibos += status + "&" + amount + "&" + property + "&" + invoice_code + "&" + status_lit + "&" + expiration_date;
+                                strrecibos += status + "&" + amount + "&" + concept + "&" + invoice_code + "&" + status_lit + "&" + expiration_date;
                             }
                         }
                     }
