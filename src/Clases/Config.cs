@@ -121,8 +121,8 @@ namespace Bellario.Clases
         /// </summary>
         public static bool GeolocalizationStatus{
             get{
-                var guardarlogin = Settings.GetConfig("geostatus");
-                if (guardarlogin.ToLower() == "true")
+                var geostatus = Settings.GetConfig("geostatus");
+                if (geostatus.ToLower() == "true")
                 {
                     return true;
                 }
