@@ -50,7 +50,7 @@ namespace Bellario
             // Shell content is created lazily from ContentTemplate, so swapping the template here,
             // before any tab is shown, makes iOS build the iOS-specific reservation and
             // cancellation pages instead of the ones declared in the XAML.
-            if(Device.RuntimePlatform == "iOS")
+            if(Device.RuntimePlatform == Device.iOS)
             {
                 reservas.ContentTemplate = new DataTemplate(typeof(Bellario.views.ReservasIOS));
                 anulaciones.ContentTemplate = new DataTemplate(typeof(Bellario.views.AnulacionesIOS));
