@@ -63,14 +63,13 @@ namespace Bellario
             try
             {
 
-                string wsUrl = wsLogin;
                 try
                 {
                     //////AskForGrant
                     string newToken = "";
                     if (AskForGrant(ref newToken))
                     {
-                        var client = new RestClient(wsUrl);
+                        var client = new RestClient(wsLogin);
                         client.Timeout = -1;
                         var request = new RestRequest(Method.POST);
                         request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -216,8 +215,7 @@ namespace Bellario
                 Config.Cookies = "";
                 Config.ProteccionDatos = "";
 
-                string wsUrl = wsAppSettings;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsAppSettings);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -227,7 +225,7 @@ namespace Bellario
                 request.AddParameter("pLANG_CODE", Config.UserLangCode);
                 request.AddParameter("pWIFI_MAC", Utils.GetMACWiffi());
                 request.AddParameter("pBUILD", Config.BUILD_CONTROL_NUMBER);
-                if (Device.RuntimePlatform == "iOS")
+                if (Device.RuntimePlatform == Device.iOS)
                 {
                     request.AddParameter("pOPERATING_SYSTEM", "1");
                 }
@@ -308,8 +306,7 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string wsUrl = wsCAC;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsCAC);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -398,8 +395,7 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string wsUrl = wsCHECKIN;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsCHECKIN);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -492,8 +488,7 @@ namespace Bellario
             {
                 string deviceID = Xamarin.Essentials.SecureStorage.GetAsync("deviceID").Result;
 
-                string wsUrl = wsAppGrant;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsAppGrant);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -507,7 +502,7 @@ namespace Bellario
                 request.AddParameter("pCONSENT_ALERT", alerts);
                 request.AddParameter("pRESERVATION_SLIDER", alertsreserva);
                 request.AddParameter("pPERSON_ID", Config.UserId);
-                if(Device.RuntimePlatform == "iOS")
+                if(Device.RuntimePlatform == Device.iOS)
                 {
                     request.AddParameter("pOPERATING_SYSTEM", "1");
                 }
@@ -576,8 +571,7 @@ namespace Bellario
             try
             {
 
-                string wsUrl = wsActiveClubs;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsActiveClubs);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -663,8 +657,7 @@ namespace Bellario
             descripcion = "";
             try
             {
-                string wsUrl = wsGetZipCode;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsGetZipCode);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -736,18 +729,14 @@ namespace Bellario
             try
             {
 
-                string wsUrl = wsListReservas;
-                string mygroupcode = Config.pgroupcodetoken;
-                string myclubcode = pclubcode;
-                string mydate = pCurrentDate;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsListReservas);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
                 request.AddParameter("pTOKEN", "YOUR_OFFER_TOKEN");
-                request.AddParameter("pGROUP_TOKEN", mygroupcode);
-                request.AddParameter("pCLUB_CODE", myclubcode);
-                request.AddParameter("pDATE", mydate);
+                request.AddParameter("pGROUP_TOKEN", Config.pgroupcodetoken);
+                request.AddParameter("pCLUB_CODE", pclubcode);
+                request.AddParameter("pDATE", pCurrentDate);
                 request.AddParameter("pFILTER_CODE", "");
                 request.AddParameter("pUSER_CODE", "-3");
                 request.AddParameter("pLANG_CODE", Config.UserLangCode);
@@ -788,7 +777,6 @@ namespace Bellario
                                 string duration = (string)results.GetValue("ACTIVITY_DURATION");
                                 string activity_ref = (string)results.GetValue("ACTIVITY_REFERENCE");
                                 string year = (string)results.GetValue("YEAR");
-                                string idactivitat = "";
                                 string facility_group = (string)results.GetValue("FACILITY_GROUP");
 
                                 if (hour != null)
@@ -799,7 +787,7 @@ namespace Bellario
                                     }
                                 }
 
-                                idactivitat = pclubcode + "#" + year + "#" + activity_ref;
+                                string idactivitat = pclubcode + "#" + year + "#" + activity_ref;
                                 if (stractivities != "") { stractivities += "|"; }
                                 stractivities += activity_ref + "&" + activity_name + "&" + hour + "&" + facilitycode + "&" + free_places.ToString() + "&" +
                                                 idactivitat + "&" + facility_group + "&" + sala_espera.ToString().ToLower();
@@ -848,8 +836,7 @@ namespace Bellario
 
             try
             {
-                string wsUrl = wsReservar;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsReservar);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -932,8 +919,7 @@ namespace Bellario
                 string fdlow = "";
                 string fdhigh = "";
                 pclubcode = "";
-                string wsUrl = wsReserves;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsReserves);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -983,9 +969,7 @@ namespace Bellario
                                 string reservationday = (string)results.GetValue("RESERVED_ACTIVITY_DATE");
                                 string reservationstatusday = (string)results.GetValue("RESERVATION_STATUS_DATE");
 
-                                string idactivitat = "";
-
-                                idactivitat = clubcode + "|" + year + "|" + activity_ref + "|" + reservationday;
+                                string idactivitat = clubcode + "|" + year + "|" + activity_ref + "|" + reservationday;
 
                                 if (stractivities != "") { stractivities += "#"; }
                                 stractivities += activity_name + "&" + reservationday + "&" + clubname + "&" + status + "&" + time + "&" + idactivitat;
@@ -1047,8 +1031,7 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string wsUrl = wsAnular;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsAnular);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -1121,8 +1104,7 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string wsUrl = wsCreateQSF;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsCreateQSF);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -1197,19 +1179,13 @@ namespace Bellario
 
             try
             {
-                string mygroupcode = Config.UserBrandGroupCode;
-                string myclubcode = Config.UserActiveClubId;
-                string myuser = Config.UserId;
-                string mypais = Config.UserPais;
-
-                string wsUrl = wsCustomerBillGet;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsCustomerBillGet);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
                 request.AddParameter("pTOKEN", "YOUR_BILLS_TOKEN");
                 request.AddParameter("pGROUP_TOKEN", Config.pgroupcodetoken);
-                request.AddParameter("pCLUB_CODE", myclubcode);
+                request.AddParameter("pCLUB_CODE", Config.UserActiveClubId);
                 request.AddParameter("pPERSON_ID", Config.UserId);
                 request.AddParameter("pDATE_FROM", pdatefrom);
                 request.AddParameter("pDATE_TO", pdateto);
@@ -1311,19 +1287,13 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string mygroupcode = Config.UserBrandGroupCode;
-                string myclubcode = Config.UserActiveClubId;
-                string myuser = Config.UserId;
-                string mypais = Config.UserPais;
-
-                string wsUrl = wsCustomerCredentials;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsCustomerCredentials);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
                 request.AddParameter("pTOKEN", "YOUR_CREDENTIALS_SEND_TOKEN");
                 request.AddParameter("pGROUP_TOKEN", Config.pgroupcodetoken);
-                request.AddParameter("pCLUB_CODE", myclubcode);
+                request.AddParameter("pCLUB_CODE", Config.UserActiveClubId);
                 request.AddParameter("pID_EMAIL_PHONE", idmailphone);
                 request.AddParameter("pEMAIL_PHONE", email);
                 request.AddParameter("pID_PERSON_ID_OFFICIAL_ID_CARD", idperson);
@@ -1395,19 +1365,13 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string mygroupcode = Config.UserBrandGroupCode;
-                string myclubcode = Config.UserActiveClubId;
-                string myuser = Config.UserId;
-                string mypais = Config.UserPais;
-
-                string wsUrl = wsCustomerCredentialsChange;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsCustomerCredentialsChange);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
                 request.AddParameter("pTOKEN", "YOUR_CREDENTIALS_CHANGE_TOKEN");
                 request.AddParameter("pGROUP_TOKEN", Config.pgroupcodetoken);
-                request.AddParameter("pPERSON_ID", myuser);
+                request.AddParameter("pPERSON_ID", Config.UserId);
                 request.AddParameter("pTYPED_CURRENT_USER_ID", curuser);
                 request.AddParameter("pNEW_USER_ID", newUserID);
                 request.AddParameter("pNEW_USER_ID_CONFIRM", newUserID);
@@ -1427,8 +1391,7 @@ namespace Bellario
                     string messagecode = (string)jsonT.GetValue("MESSAGE_CODE");
                     string message = (string)jsonT.GetValue("MESSAGE");
 
-                    string msgaux = messagecode;
-                    if (msgaux == "0")
+                    if (messagecode == "0")
                     {
                         blnOk = true;
                         wsReturnedMessageType = 0;
@@ -1478,13 +1441,7 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string mygroupcode = Config.UserBrandGroupCode;
-                string myclubcode = Config.UserActiveClubId;
-                string myuser = Config.UserId;
-                string mypais = Config.UserPais;
-
-                string wsUrl = wsDocumentUpload;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsDocumentUpload);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -1508,8 +1465,7 @@ namespace Bellario
                     string messagecode = (string)jsonT.GetValue("MESSAGE_CODE");
                     string message = (string)jsonT.GetValue("MESSAGE");
 
-                    string msgaux = messagecode;
-                    if (msgaux == "0")
+                    if (messagecode == "0")
                     {
                         blnOk = true;
                         wsReturnedMessageType = 0;
@@ -1555,8 +1511,7 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string wsUrl = wsGetDocument;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsGetDocument);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.GET);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -1587,8 +1542,7 @@ namespace Bellario
                                 var filename = Path.GetFileName(url);
                                 string localDocumentsPath =
                                      Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments); // Documents folder
-                                string filepath = filename;
-                                string fpath = Path.Combine(localDocumentsPath, filepath); // Create the path.                                
+                                string fpath = Path.Combine(localDocumentsPath, filename); // Create the path.                                
                                 byte[] sourceTxtBin = Convert.FromBase64String(document);
 
                                 File.WriteAllBytes(fpath, sourceTxtBin);
@@ -1649,8 +1603,7 @@ namespace Bellario
             try
             {
 
-                string wsUrl = wsAskForGrant;
-                var client = new RestClient(wsUrl);
+                var client = new RestClient(wsAskForGrant);
                 client.Timeout = -1;
                 var request = new RestRequest(Method.POST);
                 request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -1723,8 +1676,7 @@ namespace Bellario
                 try
                 {
 
-                    string wsUrl = wsAskForQR;
-                    var client = new RestClient(wsUrl);
+                    var client = new RestClient(wsAskForQR);
                     client.Timeout = -1;
                     var request = new RestRequest(Method.POST);
                     request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -1803,8 +1755,7 @@ namespace Bellario
                 string newToken = "";
                 if (AskForGrant(ref newToken)) {
 
-                    string wsUrl = wsListDocuments;
-                    var client = new RestClient(wsUrl);
+                    var client = new RestClient(wsListDocuments);
                     client.Timeout = -1;
                     var request = new RestRequest(Method.GET);
                     request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -1915,8 +1866,7 @@ namespace Bellario
                 string newToken = "";
                 if (AskForGrant(ref newToken))
                 {
-                    string wsUrl = wsPersonInformationGet;
-                    var client = new RestClient(wsUrl);
+                    var client = new RestClient(wsPersonInformationGet);
                     client.Timeout = -1;
                     var request = new RestRequest(Method.GET);
                     request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
@@ -2014,11 +1964,10 @@ namespace Bellario
             wsReturnedMessage = "";
             try
             {
-                string wsUrl = wsPersonInformationUpdate;
                 string newToken = "";
                 if (AskForGrant(ref newToken))
                 {
-                    var client = new RestClient(wsUrl);
+                    var client = new RestClient(wsPersonInformationUpdate);
                     client.Timeout = -1;
                     var request = new RestRequest(Method.POST);
                     request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
