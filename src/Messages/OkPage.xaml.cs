@@ -15,7 +15,7 @@ namespace Bellario.Messages
         {
             InitializeComponent();
 
-            lblerror.Text = msg;
+            lblmessage.Text = msg;
             _happy = bhappy;
 
             if(bhappy)
