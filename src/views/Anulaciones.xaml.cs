@@ -342,7 +342,7 @@ namespace Bellario.views
         /// The button is enabled only while at least one booking is ticked, recomputed from the
         /// whole list on every change.
         /// </summary>
-        private void CheckBox_CheckedChanged_1(object sender, CheckedChangedEventArgs e)
+        private void CheckBox_CheckedChanged(object sender, CheckedChangedEventArgs e)
         {
             btnAnular.IsEnabled = false;
 

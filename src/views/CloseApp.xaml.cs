@@ -32,7 +32,7 @@ namespace Bellario.views {
         /// </summary>
         protected override void OnAppearing() {
             grdPerson.IsVisible = true;
-            btnQR.IsVisible = true;
+            btnSortir.IsVisible = true;
             Cargar();
         }
 
@@ -40,10 +40,10 @@ namespace Bellario.views {
             lblperson.Text = Config.UserName;
             lblactiveclub.Text = Config.UserActiveClub;
             grdPerson.IsVisible = true;
-            btnQR.IsVisible = true;
+            btnSortir.IsVisible = true;
         }
 
-        void btnQR_Clicked(System.Object sender, System.EventArgs e) {
+        void btnSortir_Clicked(System.Object sender, System.EventArgs e) {
             // Forgetting the login only takes effect when the box is ticked, and it happens before
             // closing, so the cleared flag is in place before the app exits.
             if (chkSaveLogin.IsChecked) Config.SaveLogin = false;

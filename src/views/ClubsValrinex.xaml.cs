@@ -43,7 +43,7 @@ namespace Bellario.views
             {
                 Command = new Command(() => OnMailClicked())
             };
-            lblnail.GestureRecognizers.Add(tapGestureRecognizerMail);
+            lblmail.GestureRecognizers.Add(tapGestureRecognizerMail);
             var tapGestureRecognizerPhone = new TapGestureRecognizer
             {
                 Command = new Command(() => OnTelClicked())
@@ -107,7 +107,7 @@ namespace Bellario.views
         {
             // The e-mail and phone links are built from the label text, so they follow the club
             // currently shown.
-            string url = "mailto:" + lblnail.Text;
+            string url = "mailto:" + lblmail.Text;
             await Browser.OpenAsync(url, BrowserLaunchMode.SystemPreferred);
         }
 
@@ -129,7 +129,7 @@ namespace Bellario.views
                     CentresClient cc = (CentresClient)lstCentres.SelectedItem;
                     lblclubname.Text = cc.Descripcio;
                     lblweb.Text = cc.WebPage;
-                    lblnail.Text = cc.Mail;
+                    lblmail.Text = cc.Mail;
                     lblphone.Text = cc.Phone;
                     lbladress.Text = cc.Adress;
                     lblciti.Text = cc.Zip + " " + cc.City;

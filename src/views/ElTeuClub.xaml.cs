@@ -22,7 +22,7 @@ namespace Bellario.views
             {
                 Command = new Command(() => OnWebClicked())
             });
-            this.lblnail.GestureRecognizers.Add(new TapGestureRecognizer()
+            this.lblmail.GestureRecognizers.Add(new TapGestureRecognizer()
             {
                 Command = new Command(() => OnMailClicked())
             });
@@ -42,7 +42,7 @@ namespace Bellario.views
         {
             // The tel: and mailto: schemes are built from the label text as it is, with no
             // encoding or validation.
-            string url = "mailto:" +  lblnail.Text;
+            string url = "mailto:" +  lblmail.Text;
             await Xamarin.Essentials.Browser.OpenAsync(url, Xamarin.Essentials.BrowserLaunchMode.SystemPreferred);
         }
         private async void OnTelClicked()
@@ -116,7 +116,7 @@ namespace Bellario.views
                     {
                         lblclubname.Text = clubfull;
                         lblweb.Text = clubweb;
-                        lblnail.Text = clubemail;
+                        lblmail.Text = clubemail;
                         lblphone.Text = clubphone;
                         lbladress.Text = clubadres;
                         lblciti.Text = clubzip + " " + clubcity;

@@ -111,40 +111,38 @@ namespace Bellario.views
             try
             {
                 string mNom;
-                string mDefaultPostalCode;
-                string mIssuePlace;
-                string mTelefonFijo;
+                string mAddressCode;
+                string mZipCode;
+                string mTelefonContacte;
                 string mEmail;
                 string mTelefonMovil;
                 string mAddres;
                 string mPoblacio;
                 string mIdiomaPersona;
-                string mTelefonFijo2;
+                string mTelefonCasa;
 
                 if (cWSValnoria.PersonInformationGet(
                     out mNom,
-                    out mDefaultPostalCode,
-                    out mIssuePlace,
-                    out mTelefonFijo,
+                    out mAddressCode,
+                    out mZipCode,
+                    out mTelefonContacte,
                     out mEmail,
                     out mTelefonMovil,
                     out mAddres,
                     out mPoblacio,
                     out mIdiomaPersona,
-                    out mTelefonFijo2))
+                    out mTelefonCasa))
                     {
                         this.txtfullname.Text = mNom;
-                        // Mapping is not one-to-one by name. The service's postal code goes to the
-                        // hidden txtaddresscode, its issue place goes to the visible zip field,
-                        // and its first fixed phone goes to the contact phone field.
-                        this.txtaddresscode.Text = mDefaultPostalCode;
-                        this.txtzipcode.Text = mIssuePlace;
+                        // The service's address code goes to the hidden txtaddresscode.
+                        this.txtaddresscode.Text = mAddressCode;
+                        this.txtzipcode.Text = mZipCode;
                         this.txtcity.Text = mPoblacio;
-                        this.txtcontactphone.Text = mTelefonFijo;
+                        this.txtcontactphone.Text = mTelefonContacte;
                         this.txtemail.Text = mEmail;
                         this.txtmovil.Text = mTelefonMovil;
                         this.txtaddress.Text = mAddres;
-                        this.txtdomesticphone.Text = mTelefonFijo2;
+                        this.txtdomesticphone.Text = mTelefonCasa;
 
                         // An empty stored language falls back to the app language, so the picker
                         // still shows a selection.
@@ -293,11 +291,10 @@ namespace Bellario.views
         }
 
         /// <summary>
-        /// Despite the name, this handler is wired to txtzipcode. The read-only city field is
-        /// overwritten only when the lookup succeeds. Any exception is ignored and the previous
-        /// city is kept.
+        /// The read-only city field is overwritten only when the lookup succeeds. Any exception is
+        /// ignored and the previous city is kept.
         /// </summary>
-        private void lblzipcode_Unfocused(object sender, FocusEventArgs e)
+        private void txtzipcode_Unfocused(object sender, FocusEventArgs e)
         {
             try
             {

@@ -14,7 +14,7 @@ namespace Bellario.Tests
         static void TapLinks(Page page)
         {
             TapView(Find<Label>(page, "lblweb"));
-            TapView(Find<Label>(page, "lblnail"));
+            TapView(Find<Label>(page, "lblmail"));
             TapView(Find<Label>(page, "lblphone"));
             Tap(Find<Button>(page, "btnNavegar"));
         }

@@ -201,7 +201,7 @@ namespace Bellario.Tests
             Start();
             var exit = Phone.Device.Open("sortir");
             Assert.False(Visible(Find<CheckBox>(exit, "chkSaveLogin")));
-            Tap(Find<Button>(exit, "btnQR"));
+            Tap(Find<Button>(exit, "btnSortir"));
             Assert.Equal(1, Phone.Device.Quits);
 
             Start();
@@ -210,7 +210,7 @@ namespace Bellario.Tests
             Login("anna", "anna1234", remember: true);
             exit = Phone.Device.Open("sortir");
             Tick(Find<CheckBox>(exit, "chkSaveLogin"));
-            Tap(Find<Button>(exit, "btnQR"));
+            Tap(Find<Button>(exit, "btnSortir"));
 
             Assert.Equal(1, Phone.Device.Quits);
             Assert.False(Config.SaveLogin);
