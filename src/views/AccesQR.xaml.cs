@@ -5,8 +5,7 @@ using System.Threading.Tasks;
 using Xamarin.Forms;
 using Acr.UserDialogs;
 using Xamarin.Essentials;
-using 
-ZXing;
+using ZXing;
 using Bellario.Clases;
 using Rg.Plugins.Popup.Services;
 using ZXing.Net.Mobile.Forms;
@@ -93,7 +92,7 @@ namespace Bellario.views
 
 			if (status == PermissionStatus.Granted)
 			{
-				if (Xamarin.Forms.Device.RuntimePlatform == "Android") {
+				if (Xamarin.Forms.Device.RuntimePlatform == Xamarin.Forms.Device.Android) {
 					var options = new ZXing.Mobile.MobileBarcodeScanningOptions();
 					options.PossibleFormats = new System.Collections.Generic.List<ZXing.BarcodeFormat>() {
 						ZXing.BarcodeFormat.QR_CODE

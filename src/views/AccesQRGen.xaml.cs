@@ -95,11 +95,11 @@ namespace Bellario.views
                 using (UserDialogs.Instance.Loading("", null, null, true))
                 {
                     string newQR = "";
-                    string by = "";
+                    string info = "";
 
                     // AskForQR returns false when the service call fails. In that case the message
                     // type and text it leaves in cWSValnoria decide which pop-up is shown.
-                    if (!cWSValnoria.AskForQR("", ref newQR, ref by))
+                    if (!cWSValnoria.AskForQR("", ref newQR, ref info))
                     {
                         ShowWsResult();
                     } else
@@ -111,7 +111,7 @@ namespace Bellario.views
                             // The lambda builds a new MemoryStream each time the image source asks
                             // for one, so the decoded bytes can be read again.
                             imgQR.Source = ImageSource.FromStream(() => { return new System.IO.MemoryStream(System.Convert.FromBase64String(newQR)); });
-                            lblinfoQR.Text = by;
+                            lblinfoQR.Text = info;
                             imgQR.IsVisible = true;
                             lblinfoQR.IsVisible = true;
                         }

@@ -118,11 +118,11 @@ namespace Bellario.views
                         DataRows = new ObservableCollection<object>();
                         foreach (var row in docs.Children())
                         {
-                            var temp = (Newtonsoft.Json.Linq.JObject)row;
-                            string typecode = (string)temp.GetValue("DOCUMENT_TYPE_CODE");
-                            string typelit = (string)temp.GetValue("DOCUMENT_TYPE_LIT");
-                            string exectime = (string)temp.GetValue("EXEC_TIME");
-                            string url = (string)temp.GetValue("URL");
+                            var doc = (Newtonsoft.Json.Linq.JObject)row;
+                            string typecode = (string)doc.GetValue("DOCUMENT_TYPE_CODE");
+                            string typelit = (string)doc.GetValue("DOCUMENT_TYPE_LIT");
+                            string exectime = (string)doc.GetValue("EXEC_TIME");
+                            string url = (string)doc.GetValue("URL");
                             
                                                         
                             lDocuments.Add(new Documents { DocumentTypeLit = typelit, DocumentTypeCode= typecode, ExecTime=exectime, Url=url});
@@ -131,7 +131,7 @@ namespace Bellario.views
                             DataRows.Add(lDocuments[lDocuments.Count - 1]);
                         }
 
-                        grdDocs.ItemsSource = (System.Collections.IEnumerable)DataRows;
+                        grdDocs.ItemsSource = DataRows;
                         grdDocs.ResolveLayoutChanges();
                     }
                 }

@@ -59,14 +59,14 @@ namespace Bellario.views
         }
         private void Login_OnRegister(object sender, EventArgs e)
         {
-            try { Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(login, true); } catch {; }
+            try { Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(login, true); } catch { }
             // Clearing the reference lets the next OnAppearing offer the login popup again.
             login = null;
             Cargar();
         }
         private void Login_OnBackButton(object sender, EventArgs e)
         {
-            try { Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(login, true); } catch {; }
+            try { Rg.Plugins.Popup.Services.PopupNavigation.Instance.RemovePageAsync(login, true); } catch { }
             login = null;
         }
         private void ShowWsResult()
@@ -120,17 +120,17 @@ namespace Bellario.views
         {
             try
             {
-                string sActis = (txteditor.Text ?? "").Trim();
+                string texto = (txteditor.Text ?? "").Trim();
                 // Line breaks become full stops so the message is sent as a single line.
-                sActis = sActis.Replace("\n", ".");
-                if (sActis != "")
+                texto = texto.Replace("\n", ".");
+                if (texto != "")
                 {
                     using (var dialog = UserDialogs.Instance.Loading("", maskType: MaskType.Black))
                     {
                         // The one-second pause lets the loading mask render before the synchronous
                         // web-service call blocks the UI thread.
                         await Task.Delay(1000);
-                        if (!cWSValnoria.Escribenos(sActis))
+                        if (!cWSValnoria.Escribenos(texto))
                         {
                         }
                         // The result is shown whether or not the call reported success, because

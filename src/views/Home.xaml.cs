@@ -401,8 +401,8 @@ namespace Bellario.views
                 Config.logoclientText = Settings.GetConfig("tm_logoclientText");
                 Config.carnetnormal = Settings.GetConfig("tm_carnetnormal");
                 Config.carnetvip = Settings.GetConfig("tm_carnetvip");
-                Config.carnetnormalTextColor = Color.FromHex(Settings.GetConfig("tm_carnetnormalTextColor")); ;
-                Config.carnetvipTextColor = Color.FromHex(Settings.GetConfig("tm_carnetvipTextColor")); ;
+                Config.carnetnormalTextColor = Color.FromHex(Settings.GetConfig("tm_carnetnormalTextColor"));
+                Config.carnetvipTextColor = Color.FromHex(Settings.GetConfig("tm_carnetvipTextColor"));
                 Config.urlclient = Settings.GetConfig("tm_urlclient");
 
 

@@ -101,23 +101,23 @@ namespace Bellario.views
                             // code, status text, date. A short record throws an index error here,
                             // and the catch below then drops the whole list, so the grid stays
                             // cleared, and shows the error.
-                            string[] acti = recibosws.Split(Convert.ToChar("#"));
+                            string[] recibos = recibosws.Split('#');
                             grdBilling.ItemsSource = null;
                             DataRows = new ObservableCollection<object>();
                             // lRecibos is created only in CargarFormulario, so this needs the page
                             // to have loaded after a login; otherwise the catch shows the
                             // exception.
                             lRecibos.Clear();
-                            for (int i = 0; i < acti.Length; i++)
+                            for (int i = 0; i < recibos.Length; i++)
                             {
                                 lRecibos.Add(new MisRecibos()
                                 {
-                                    Status = acti[i].Split(Convert.ToChar("&"))[0],
-                                    AmountTotal= acti[i].Split(Convert.ToChar("&"))[1],
-                                    Concept = acti[i].Split(Convert.ToChar("&"))[2],
-                                    BillCode = acti[i].Split(Convert.ToChar("&"))[3],
-                                    StatusLiteral = acti[i].Split(Convert.ToChar("&"))[4],
-                                    BillDate = DateTime.ParseExact(acti[i].Split(Convert.ToChar("&"))[5], Config.DateFormat, null).ToString(Config.DateFormat),
+                                    Status = recibos[i].Split('&')[0],
+                                    AmountTotal= recibos[i].Split('&')[1],
+                                    Concept = recibos[i].Split('&')[2],
+                                    BillCode = recibos[i].Split('&')[3],
+                                    StatusLiteral = recibos[i].Split('&')[4],
+                                    BillDate = DateTime.ParseExact(recibos[i].Split('&')[5], Config.DateFormat, null).ToString(Config.DateFormat),
                                     Visible = true,
                                     Checked = false,
                                     BackColor = Color.FromHex("#017AA2")

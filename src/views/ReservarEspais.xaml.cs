@@ -482,7 +482,7 @@ namespace Bellario.views
                         // intervals and 15 hours, so it gets 5 columns and 17 rows.
                         int num = 0;
 
-                        for (int iSales = 0; iSales < Sales.Count(); iSales++)
+                        for (int iSales = 0; iSales < Sales.Count; iSales++)
                         {
                             num = 0;
                             // This is the outer row for this room. The inner grid is placed in row
@@ -493,8 +493,7 @@ namespace Bellario.views
                             g.VerticalOptions = LayoutOptions.CenterAndExpand;
                             g.HorizontalOptions = LayoutOptions.CenterAndExpand;
 
-                            ColumnDefinition cd = null;
-                            cd = new ColumnDefinition();
+                            ColumnDefinition cd = new ColumnDefinition();
                             cd.Width = 50;
                             g.ColumnDefinitions.Add(cd);
 
@@ -531,15 +530,14 @@ namespace Bellario.views
                                 FontSize = 16,
                                 IsVisible = true
                             };
-                            View view = lab;
-                            g.Children.Add(view, 0, 0);
+                            g.Children.Add(lab, 0, 0);
                             // The span is num + 1 so the title covers the hour column as well as
                             // every interval column.
-                            view.SetValue(Grid.ColumnSpanProperty, num + 1);
+                            lab.SetValue(Grid.ColumnSpanProperty, num + 1);
                             
                             g.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
                             int intColumn = 0;
-                            int intRow = g.RowDefinitions.Count() - 1;
+                            int intRow = g.RowDefinitions.Count - 1;
 
                             // Interval headers start at column 1 because column 0 is left for the
                             // hour labels.
@@ -563,9 +561,8 @@ namespace Bellario.views
                                         WidthRequest = 40,
                                         MinimumWidthRequest = 40
                                     };
-                                    view = lab2;
                                     intColumn += 1;
-                                    g.Children.Add(view, intColumn, intRow);
+                                    g.Children.Add(lab2, intColumn, intRow);
                                 }
                             }
 
@@ -592,10 +589,9 @@ namespace Bellario.views
                                         MinimumHeightRequest = 40,
                                         HeightRequest = 40
                                     };
-                                    view = lab2;
                                     g.RowDefinitions.Add(new RowDefinition() { Height = GridLength.Auto });
                                     intRow = g.RowDefinitions.Count - 1;
-                                    g.Children.Add(view, intColumn, intRow);
+                                    g.Children.Add(lab2, intColumn, intRow);
 
                                     bool blExisteix = false;
                                     int inumN = 0;
@@ -609,8 +605,8 @@ namespace Bellario.views
                                         {
                                             inumN += 1;
 
-                                            string strPrueba1 = HoresSala[i].Hora;
-                                            string strPrueba2 = IntervalsSala[i2].Interval;
+                                            string strHora = HoresSala[i].Hora;
+                                            string strMinut = IntervalsSala[i2].Interval;
                                             blExisteix = false;
                                             for (int i3 = 0; i3 < Espais.Count; i3++)
                                             {
@@ -619,7 +615,7 @@ namespace Bellario.views
                                                 // Matching is exact string equality. For example,
                                                 // Hora "10:00" with Minut "45" marks the "45" cell
                                                 // in the 10:00 row.
-                                                if ((Espais[i3].CodiSala == Sales[iSales].Codi) && (Espais[i3].CodiActivitat == Sales[iSales].CodiActivitat) && (Espais[i3].Minut == strPrueba2) && (Espais[i3].Hora == strPrueba1))
+                                                if ((Espais[i3].CodiSala == Sales[iSales].Codi) && (Espais[i3].CodiActivitat == Sales[iSales].CodiActivitat) && (Espais[i3].Minut == strMinut) && (Espais[i3].Hora == strHora))
                                                 {
                                                     blExisteix = true;
                                                     // Setting the index to Count ends the search at the
@@ -637,8 +633,7 @@ namespace Bellario.views
                                                 bw.WidthRequest = 20;
                                                 bw.IsVisible = true;
                                                 bw.BackgroundColor = Color.IndianRed;
-                                                BoxView bw2 = bw;
-                                                g.Children.Add(bw2, inumN, intRow);
+                                                g.Children.Add(bw, inumN, intRow);
                                             }
                                             else
                                             {
@@ -648,20 +643,19 @@ namespace Bellario.views
                                                 chk.IsVisible = true;
                                                 chk.IsChecked = false;
                                                 chk.IsEnabled = true;
-                                                CheckBox chk2 = chk;
                                                 // Each free cell appends its own entry to Espais, so
                                                 // after the build the list holds the seeded occupied
                                                 // slots followed by one entry per free cell, in grid
                                                 // order.
-                                                Espais.Add(new TaulaEspais() { CodiSala = Sales[iSales].Codi, CodiActivitat = itemEsport.Codi, Hora = strPrueba1, Minut = strPrueba2, Ocupada = false, Seleccionada = false });
+                                                Espais.Add(new TaulaEspais() { CodiSala = Sales[iSales].Codi, CodiActivitat = itemEsport.Codi, Hora = strHora, Minut = strMinut, Ocupada = false, Seleccionada = false });
                                                 // ClassId stores the index of the entry just
                                                 // appended. Chk_CheckedChanged parses it back to
                                                 // update that entry, so Espais must not be reordered
                                                 // or have items removed while these checkboxes
                                                 // exist.
-                                                chk2.ClassId = (Espais.Count - 1).ToString().Trim();
-                                                chk2.CheckedChanged += Chk_CheckedChanged;
-                                                g.Children.Add(chk2, inumN, intRow);
+                                                chk.ClassId = (Espais.Count - 1).ToString();
+                                                chk.CheckedChanged += Chk_CheckedChanged;
+                                                g.Children.Add(chk, inumN, intRow);
                                             }
                                         }
                                     }
@@ -685,11 +679,9 @@ namespace Bellario.views
                         myButton.VerticalOptions = LayoutOptions.CenterAndExpand;
                         myButton.Text = Bellario.Clases.Config.GetLang("reservar");
                         myButton.Style= (Style)Xamarin.Forms.Application.Current.Resources["ButtonAction"];
-                        Button myButton2 = myButton;
-
-                        myButton2.Clicked += btnReservar_Clicked;
+                        myButton.Clicked += btnReservar_Clicked;
                      
-                        grdHorarios.Children.Add(myButton2, 0, grdHorarios.RowDefinitions.Count - 1);
+                        grdHorarios.Children.Add(myButton, 0, grdHorarios.RowDefinitions.Count - 1);
 
                         // These two fixed 50-unit rows add bottom space below the button.
                         grdHorarios.RowDefinitions.Add(new RowDefinition() { Height = 50 });
@@ -735,11 +727,11 @@ namespace Bellario.views
 
                         // Each selected slot is joined as activity#room#hour#minute. For example,
                         // a tick on room S1 at 08:00, interval 15, gives "A1#S1#08:00#15".
-                        string strPrueba = codiactivitat + "#" + codisala + "#" + strHora + "#" + strMinuts;
+                        string strEspai = codiactivitat + "#" + codisala + "#" + strHora + "#" + strMinuts;
 
                         // One popup is pushed for every selected slot, so ticking three slots
                         // shows three popups.
-                        ShowInfo(strPrueba, false);
+                        ShowInfo(strEspai, false);
                     }
                 }
             }

@@ -155,7 +155,7 @@ namespace Bellario.views
         {
             // The service message type chooses the popup: 0 plain info, 1 error, 2 info shown with
             // the happy flag.
-            switch (Convert.ToInt32(cWSValnoria.wsReturnedMessageType))
+            switch (cWSValnoria.wsReturnedMessageType)
             {
                 case 0:
                     ShowInfo(cWSValnoria.wsReturnedMessage, false);
@@ -275,8 +275,8 @@ namespace Bellario.views
             {
                 try
                 {
-                    TipologiaSala lstSala = (TipologiaSala)lstTipus.SelectedItem;
-                    VisibleActivities(lstSala.Codi);
+                    TipologiaSala salaSel = (TipologiaSala)lstTipus.SelectedItem;
+                    VisibleActivities(salaSel.Codi);
                 }
                 catch { }
             }
