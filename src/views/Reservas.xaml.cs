@@ -469,7 +469,7 @@ namespace Bellario.views
 
         private string GetSeleccionadas()
         {
-            string GetSeleccionadas = "";
+            string resultado = "";
             try
             {
                 string sActis = "";
@@ -484,10 +484,10 @@ namespace Bellario.views
                     // Example: ids "A@1" and "B2" give "A#1|B2".
                     sActis = sActis + ItemsSelecteds[i].IdReserva.Replace('@', '#');
                 }
-                GetSeleccionadas = sActis;
+                resultado = sActis;
             }
             catch { }
-            return GetSeleccionadas;
+            return resultado;
         }
 
         private async void VisibleActivities(string tipus)
