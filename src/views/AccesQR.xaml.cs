@@ -26,7 +26,7 @@ namespace Bellario.views
 		string longitude = "";
 
 
-		bool bFirts = true;
+		bool bFirst = true;
 
 		public AccesQR ()
 		{
@@ -62,10 +62,10 @@ namespace Bellario.views
 			grdPerson.IsVisible = true;
 			btnQR.IsVisible = true;
 
-			// bFirts limits the first location read to the first time the page loads for a
+			// bFirst limits the first location read to the first time the page loads for a
 			// signed-in member; later appearances only refresh the labels.
-			if (bFirts) {
-				bFirts = false;
+			if (bFirst) {
+				bFirst = false;
 
 				latitude = "0";
 				longitude = "0";

@@ -34,7 +34,7 @@ namespace Bellario.views
         /// Guards the one-time location read in Cargar, so returning to the page after login or a
         /// popup does not query the location again.
         /// </summary>
-        bool bFirts = true;
+        bool bFirst = true;
         public AccesQRCheckIn()
         {
             InitializeComponent();
@@ -76,9 +76,9 @@ namespace Bellario.views
             lblactiveclub.Text = Config.UserActiveClub;
             grdPerson.IsVisible = true;
             btnQR.IsVisible = true;
-            if (bFirts == true)
+            if (bFirst == true)
             {
-                bFirts = false;
+                bFirst = false;
                 // Preset to "0" so the coordinates hold a value even when geolocation is off, the
                 // lookup fails or it returns no location.
                 latitude = "0";

@@ -25,7 +25,7 @@ namespace Bellario.views
         private string latitude = "";
         private string longitude = "";
 
-        private bool bFirts = true;
+        private bool bFirst = true;
 
         public AccesQRGen ()
 		{
@@ -73,7 +73,7 @@ namespace Bellario.views
             imgQR.IsVisible = false;
             lblinfoQR.IsVisible = false;
 
-            if (bFirts)
+            if (bFirst)
             {
             }
         }

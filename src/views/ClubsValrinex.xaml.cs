@@ -132,7 +132,7 @@ namespace Bellario.views
                     lblmail.Text = cc.Mail;
                     lblphone.Text = cc.Phone;
                     lbladress.Text = cc.Adress;
-                    lblciti.Text = cc.Zip + " " + cc.City;
+                    lblcity.Text = cc.Zip + " " + cc.City;
                     // The map and the navigation button appear only when the club has a Geo value.
                     // The button opens the separate GeoApp address, not Geo itself.
                     if(cc.Geo != "")

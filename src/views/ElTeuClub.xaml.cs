@@ -119,7 +119,7 @@ namespace Bellario.views
                         lblmail.Text = clubemail;
                         lblphone.Text = clubphone;
                         lbladress.Text = clubadres;
-                        lblciti.Text = clubzip + " " + clubcity;
+                        lblcity.Text = clubzip + " " + clubcity;
                         // The map, web view and route button are shown only when the record has an
                         // embed URL. The route button's target is kept in ClassId so the click
                         // handler can read it later.
