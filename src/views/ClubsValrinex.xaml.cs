@@ -67,22 +67,22 @@ namespace Bellario.views
             {
                 // Records are separated by '»' and fields within a record by '«'. Every record
                 // must carry at least ten fields, or the index reads below throw and Cargar fails.
-                string[] isCentres = Config.CentresInfo.Split('»');
+                string[] infoCentres = Config.CentresInfo.Split('»');
                 // Cargar runs on every appearance and refills this list, so clearing it keeps
                 // clubs from piling up across visits.
                 Centres.Clear();
-                for (int i = 0; i < isCentres.Length;i++)
+                for (int i = 0; i < infoCentres.Length;i++)
                 {
-                    string codi = isCentres[i].Split('«')[0];
-                    string descripcio = isCentres[i].Split('«')[1];
-                    string web = isCentres[i].Split('«')[2];
-                    string mail = isCentres[i].Split('«')[3];
-                    string phone = isCentres[i].Split('«')[4];
-                    string geo = isCentres[i].Split('«')[5];
-                    string adress = isCentres[i].Split('«')[6];
-                    string city = isCentres[i].Split('«')[7];
-                    string zip = isCentres[i].Split('«')[8];
-                    string geoapp = isCentres[i].Split('«')[9];
+                    string codi = infoCentres[i].Split('«')[0];
+                    string descripcio = infoCentres[i].Split('«')[1];
+                    string web = infoCentres[i].Split('«')[2];
+                    string mail = infoCentres[i].Split('«')[3];
+                    string phone = infoCentres[i].Split('«')[4];
+                    string geo = infoCentres[i].Split('«')[5];
+                    string adress = infoCentres[i].Split('«')[6];
+                    string city = infoCentres[i].Split('«')[7];
+                    string zip = infoCentres[i].Split('«')[8];
+                    string geoapp = infoCentres[i].Split('«')[9];
                     Centres.Add(new CentresClient {Codi = codi ,Descripcio = descripcio,WebPage = web,Adress= adress, Mail =mail,Phone = phone,Geo = geo,City = city,Zip = zip, GeoApp = geoapp });
 
                 }
